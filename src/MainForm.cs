@@ -109,7 +109,6 @@ namespace MarkManager
             Bind(relationTeacher, dc.show_Teacher().Tables["Teacher"], "TeacherName");
             Bind(relationCourse, dc.showCourse2().Tables["Course"], "Course");
             Bind(teacher, dc.show_Teacher().Tables["Teacher"], "TeacherName");
-            LoadCourses();
         }
 
         //所选教师的课程
