@@ -128,14 +128,12 @@ namespace MarkManager
 
                 for (int i = 0; i < anrs.Tables["Student"].Rows.Count; i++)
                 {
-                    // Rows are paired by position, not looked up by key. This relies on both
-                    // queries returning the course's students in the same order. A row is written
-                    // only when the StudentIDs at the same index agree; otherwise it is left as it
-                    // was. The loop runs over the incoming rows, so it assumes rs holds at least
-                    // as many rows as anrs.
-                    if ((int)rs.Tables["Student"].Rows[i]["StudentID"] == (int)anrs.Tables["Student"].Rows[i]["StudentID"])
+                    // Each incoming row is looked up by its StudentID, so the two queries' order
+                    // and row count don't matter. A student no longer on the course is left out.
+                    DataRow[] found = rs.Tables["Student"].Select("StudentID=" + (int)anrs.Tables["Student"].Rows[i]["StudentID"]);
+                    if (found.Length > 0)
                     {
-                        rs.Tables["Student"].Rows[i]["Mark"] = anrs.Tables["Student"].Rows[i]["Mark"];
+                        found[0]["Mark"] = anrs.Tables["Student"].Rows[i]["Mark"];
 
                         // The (float) unbox needs Mark to be a single-precision value. A DBNull or
                         // another numeric type throws, the catch shows the message, and the Update
@@ -145,10 +143,10 @@ namespace MarkManager
                             // Course grade point = (mark - 60) / 10 + 1. For example, 85 gives
                             // 3.5, 60 gives 1.0 and 100 gives 5.0. Any mark below 60 gets 0
                             // instead.
-                            rs.Tables["Student"].Rows[i]["SingleGPA"] = ((float)anrs.Tables["Student"].Rows[i]["Mark"] - 60.0) / 10 + 1;
+                            found[0]["SingleGPA"] = ((float)anrs.Tables["Student"].Rows[i]["Mark"] - 60.0) / 10 + 1;
                         }
                         else
-                            rs.Tables["Student"].Rows[i]["SingleGPA"] = 0;
+                            found[0]["SingleGPA"] = 0;
                     }
                 }
 

@@ -146,6 +146,13 @@ namespace MarkManager.Tests
             Assert.Equal(new[] { "|更新成功" }, Boxes(() => dc.updata_mdb(marks, 1)));
             Assert.Equal(new[] { new object[] { 85f, 3.5f }, new object[] { 60f, 1f }, new object[] { 59.5f, 0f }, new object[] { 0f, 0f } },
                 Sql("select Mark, SingleGPA from Course_Student order by CourseID, StudentID"));
+            //显示之后学生1退出、学生4加入：其余学生的成绩仍按学号保存
+            marks = dc.show_Student(1);
+            marks.Tables["Student"].Rows[1]["Mark"] = 70f;
+            marks.Tables["Student"].Rows[2]["Mark"] = 90f;
+            Sql("delete from Course_Student where CourseID=1 and StudentID=1; insert into Course_Student(CourseID, StudentID) values(1, 4)");
+            Assert.Equal(new[] { "|更新成功" }, Boxes(() => dc.updata_mdb(marks, 1)));
+            Assert.Equal(new object[] { 70f, 90f, 0f }, Sql("select Mark from Course_Student where CourseID=1 order by StudentID").Select(r => r[0]));
         }
 
         [Fact]
