@@ -412,7 +412,6 @@ namespace MarkManager
         {
             try
             {
-                OleDbDataReader dr = null;
                 //设置一个activeConnction对象用于连接数据库 
                 OleDbCommand cmd = getActiveConnetion.CreateCommand();
                 SQLString = "select TeacherID from Course where CourseID=" + CourseID;
