@@ -181,7 +181,7 @@ namespace MarkManager
                     cmd.CommandText = SQLString;
                     // Only the MyMD5String form of the new password is stored, never the plain
                     // text.
-                    cmd.Parameters.AddWithValue("?", (object)MyMD5.MyMD5String(newpassword) ?? "");
+                    cmd.Parameters.AddWithValue("?", MyMD5.MyMD5String(newpassword) ?? "");
                     cmd.ExecuteNonQuery();
                     cmd.Connection.Close();
                     MessageBox.Show("修改成功，请紧记新密码", "Info", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
